@@ -27,7 +27,7 @@ namespace dataRequestModule
                     test = args[0];
                 try
                 {
-                    if (test != "")
+                    if (!string.IsNullOrEmpty(test))
                     {
                         test = Convert.ToString(encode.b64decode(test));
                         string[] param, classfname;

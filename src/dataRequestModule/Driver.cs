@@ -49,6 +49,7 @@ namespace dataRequestModule
         public static void getDrivers(string[] param)
         {
             List<Driver> drivers = new List<Driver>();
+            Vfp.doVFPCmd("select driver");
             Vfp.doVFPCmd("goto top");
             while (!Convert.ToBoolean(Vfp.VFPEval("eof('driver')")))
             {
@@ -186,10 +187,10 @@ namespace dataRequestModule
             Vfp.doVFPCmd("SELECT driverLogs");
 
            
-            // The scan covers the 183 days after date_emp; the start date itself is never checked.
+            // The scan covers date_emp and the 183 days after it, and no day after date_term.
             // The cursor is walked in step with the days, so it only advances when the current
             // record's date matches the day being checked.
-            for (int i = 1; i <= 183; i++)
+            for (int i = 0; i <= 183 && date_emp.AddDays(i) <= date_term; i++)
             {
               
                 DateTime dateOfLog = date_emp.AddDays(i);

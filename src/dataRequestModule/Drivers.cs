@@ -104,6 +104,7 @@ namespace dataRequestModule
         public static void getDrivers(string[] param)
         {
             List<DriverCard> driverList = new List<DriverCard>();
+            Vfp.doVFPCmd("select driver");
             Vfp.doVFPCmd("goto top");
             while (!Convert.ToBoolean(Vfp.VFPEval("eof('driver')")))
             {
@@ -165,7 +166,7 @@ namespace dataRequestModule
 
             Vfp.doVFPCmd("REPLACE Date_emp WITH CTOD(" + Utils.vfpQuote(data.Date_emp) + ")");
             Vfp.doVFPCmd("REPLACE Email WITH " + Utils.vfpQuote(data.Email));
-            Vfp.doVFPCmd("REPLACE Emg_cntc WITH " + Utils.vfpQuote(data.Emg_cntc));
+            Vfp.doVFPCmd("REPLACE Cntc_per WITH " + Utils.vfpQuote(data.Emg_cntc));
 
             Vfp.doVFPCmd("REPLACE Ftime WITH " + Utils.vfpQuote(data.Ftime));
             Vfp.doVFPCmd("REPLACE Drvtype WITH " + Utils.vfpQuote(data.Drvtype));
@@ -203,7 +204,7 @@ namespace dataRequestModule
             Vfp.doVFPCmd(log);
             Vfp.doVFPCmd("SELECT driverLogs");
 
-            for (int index = 1; index <= 183; index++)
+            for (int index = 0; index <= 183 && driverEmpDate.AddDays(index) <= driverTermDate; index++)
             {
                 DateTime expectedDate = driverEmpDate.AddDays(index);
                 String vfpDateString = "";
