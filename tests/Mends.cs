@@ -36,8 +36,7 @@ namespace Tests
         {
             Dictionary<string, object> driver = Records(Decode(Send("driver.dbf~Drivers~getDriver~D001")[0])).Single();
 
-            Assert.Equal(new[] { "01/08/2020", "01/11/2020", "01/12/2020", "01/13/2020", "01/14/2020", "01/16/2020", "01/17/2020", "01/18/2020", "01/19/2020" },
-                ((ArrayList)driver["missingLogs"]).Cast<string>());
+            Assert.Equal(D001MissingLogs, ((ArrayList)driver["missingLogs"]).Cast<string>());
         }
 
         [Fact]

@@ -12,6 +12,8 @@ namespace Tests
     public abstract class RunsTheProgram : IDisposable
     {
         static readonly string Bin = AppDomain.CurrentDomain.BaseDirectory;
+        // The days of D001's employment, 01/06/2020 to 01/20/2020, with no log in the sample explogs.dbf.
+        protected static readonly string[] D001MissingLogs = { "01/08/2020", "01/11/2020", "01/12/2020", "01/13/2020", "01/14/2020", "01/16/2020", "01/17/2020", "01/18/2020", "01/19/2020" };
         protected readonly string Dir = Path.Combine(Path.GetTempPath(), "dataRequestModule-" + Guid.NewGuid());
 
         protected RunsTheProgram()
