@@ -22,10 +22,11 @@ namespace Tests
         {
             string answer = Send("driver.dbf~Driver~getDrivers").Single();
 
+            List<Dictionary<string, object>> drivers = Records(answer);
             Assert.StartsWith("getDrivers~[", answer);
-            Assert.Equal(new[] { "D001", "D002" }, Records(answer).Select(d => d["driverId"]));
+            Assert.Equal(new[] { "D001", "D002" }, drivers.Select(d => d["driverId"]));
             Assert.Equal(new object[] { "Toronto", "(416) 555-0101", "05/14/1980", "1", "100.00" },
-                new[] { "city", "Phone", "dob", "language", "Hrs_pct" }.Select(f => Records(answer)[0][f]));
+                new[] { "city", "Phone", "dob", "language", "Hrs_pct" }.Select(f => drivers[0][f]));
         }
 
         [Fact]
