@@ -81,18 +81,27 @@ namespace vfpcmds
 
         object Eval(string expression, Area row = null)
         {
-            return new Expression(this, row ?? (selected < areas.Count ? areas[selected] : null)).Evaluate(expression);
+            return new Expression(this, row ?? Current).Evaluate(expression);
+        }
+
+        Area Current
+        {
+            get { return selected < areas.Count ? areas[selected] : null; }
         }
 
         Area Selected
         {
-            get { return (selected < areas.Count ? areas[selected] : null) ?? throw new Exception("No table is open in the current work area."); }
+            get { return Current ?? throw new Exception("No table is open in the current work area."); }
+        }
+
+        static bool Named(Area area, string alias)
+        {
+            return area != null && string.Equals(area.Alias, alias, StringComparison.OrdinalIgnoreCase);
         }
 
         internal Area Find(string alias)
         {
-            return areas.FirstOrDefault(a => a != null && string.Equals(a.Alias, alias, StringComparison.OrdinalIgnoreCase))
-                ?? throw new Exception("Alias '" + alias.ToUpper() + "' is not found.");
+            return areas.FirstOrDefault(a => Named(a, alias)) ?? throw new Exception("Alias '" + alias.ToUpper() + "' is not found.");
         }
 
         static string Resolve(string path)
@@ -116,7 +125,7 @@ namespace vfpcmds
         {
             while (areas.Count <= index) areas.Add(null);
             areas[index] = null;
-            if (areas.Any(a => a != null && string.Equals(a.Alias, area.Alias, StringComparison.OrdinalIgnoreCase)))
+            if (areas.Any(a => Named(a, area.Alias)))
                 area.Alias = index < 10 ? ((char)('A' + index)).ToString() : "W" + (index + 1);
             area.Recno = Next(area, 0);
             areas[index] = area;
@@ -161,7 +170,7 @@ namespace vfpcmds
                 DbfTable.Field field = fields[int.Parse(column) - 1];
                 sorted = sorted.ThenBy(r => source.Table.Get(r, field), Comparer<object>.Create(Expression.Compare));
             }
-            int index = areas.FindIndex(a => a != null && string.Equals(a.Alias, cursor, StringComparison.OrdinalIgnoreCase));
+            int index = areas.FindIndex(a => Named(a, cursor));
             selected = index < 0 ? FreeArea() : index;
             Open(new Area { Alias = cursor, Table = source.Table.Project(fields, sorted) }, selected);
         }
