@@ -47,6 +47,7 @@ namespace Tests
             string answer = Send(@"driver.dbf~Driver~editDriver~D001~[{""firstName"":""Jean"",""lName"":""D'Arc"",""city"":""Quebec"","
                 + @"""address"":""1 Grande Allee"",""prov"":""QC"",""postCode"":""G1R2J5"",""homeTerminal"":""QUE"",""SIN"":""046-454-286"","
                 + @"""terminal"":""QUE"",""Ftime"":""N"",""Drvtype"":""CT"",""language"":""2"",""Phone"":""000"",""dob"":""01/01/1990""}]",
+                "driver.dbf~Driver~editDriver~D00~[{\"lName\":\"Other\",\"language\":\"1\"}]",
                 "driver.dbf~Driver~getDrivers").Single();
 
             Dictionary<string, object> driver = Records(answer)[0];
@@ -95,6 +96,7 @@ namespace Tests
 
             Assert.Equal(text, encode.Decrypt(encode.Encrypt(text, "siteKey1-a"), "siteKey1-b"));
             Assert.Equal(text, encode.b64decode(encode.b64encode(text)));
+            Assert.Null(encode.Decrypt(text, "siteKey1"));
         }
     }
 }

@@ -47,9 +47,9 @@ namespace WebLogic
                 System.Text.Encoding encoding = System.Text.Encoding.UTF8;
                 sResult = encoding.GetString(ms.ToArray());
             }
-            catch (System.Exception e)
+            catch (System.Exception)
             {
-                return e.Message;
+                return null;
             }
             return sResult;
         }

@@ -19,6 +19,7 @@ namespace dataRequestModule
             Console.OutputEncoding = System.Text.Encoding.UTF8;
             Vfp.doVFPCmd("set deleted on");
             Vfp.doVFPCmd("set exclusive off");
+            Vfp.doVFPCmd("set exact on");
             do
             {
                 if (args.Length == 0)

@@ -32,14 +32,11 @@ namespace dataRequestModule
         /// </summary>
         public static void initDriver()
         {
-            // An open driver table is closed here, and the order is then set on whatever work area
-            // is selected.
-            Vfp.doVFPCmd("select driver");
-            if (Convert.ToBoolean(Vfp.VFPEval("used('driver')")))
+            if (!Convert.ToBoolean(Vfp.VFPEval("used('driver')")))
             {
-                Vfp.doVFPCmd("select driver");
-                Vfp.doVFPCmd("use");
+                Vfp.doVFPCmd("use driver shared again in 0");
             }
+            Vfp.doVFPCmd("select driver");
             Vfp.doVFPCmd("set order to DRV_ID");
         }
         /// <summary>
@@ -171,10 +168,10 @@ namespace dataRequestModule
                 if (st_dte < date_term) date_term = st_dte;
                 }
 
-            if (Utils.isDateTimeNull(date_emp)||date_emp > DateTime.Today)
+            if (Utils.isDateTimeNull(date_emp)||date_emp > DateTime.Today || date_emp < date_term.AddDays(-183))
             {
-                // With no usable employment date, the window starts 183 days before the end date.
-                // For example, an end of yesterday gives a start six months back.
+                // With no usable employment date, or one further back, the window starts 183 days
+                // before the end date. For example, an end of yesterday gives a start six months back.
                 date_emp = date_term.AddDays(-183);
             }
           
@@ -188,8 +185,8 @@ namespace dataRequestModule
 
            
             // The scan covers date_emp and the 183 days after it, and no day after date_term.
-            // The cursor is walked in step with the days, so it only advances when the current
-            // record's date matches the day being checked.
+            // The cursor is walked in step with the days, so it only advances past the records
+            // whose date matches the day being checked.
             for (int i = 0; i <= 183 && date_emp.AddDays(i) <= date_term; i++)
             {
               
@@ -221,7 +218,7 @@ namespace dataRequestModule
                 }
                 else
                 {
-                    if (!Convert.ToBoolean(Vfp.VFPEval("eof('driverLogs')")))
+                    while (!Convert.ToBoolean(Vfp.VFPEval("eof('driverLogs')")) && Utils.getDate(Convert.ToString(Vfp.VFPEval("driverLogs.logdate"))) == dateOfLog)
                     {
                         Vfp.doVFPCmd("skip 1 in driverLogs");
                     }

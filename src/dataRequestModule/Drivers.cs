@@ -42,12 +42,11 @@ namespace dataRequestModule
 
         public static void initDriver()
         {
-            Vfp.doVFPCmd("select driver");
-            if (Convert.ToBoolean(Vfp.VFPEval("used('driver')")))
+            if (!Convert.ToBoolean(Vfp.VFPEval("used('driver')")))
             {
-                Vfp.doVFPCmd("select driver");
-                Vfp.doVFPCmd("use");
+                Vfp.doVFPCmd("use driver shared again in 0");
             }
+            Vfp.doVFPCmd("select driver");
             Vfp.doVFPCmd("set order to DRV_ID");
         }
 
@@ -194,7 +193,7 @@ namespace dataRequestModule
                     driverTermDate = driverSeasonalDate;
             }
 
-            if (Utils.isDateTimeNull(driverEmpDate) || driverEmpDate > DateTime.Today)
+            if (Utils.isDateTimeNull(driverEmpDate) || driverEmpDate > DateTime.Today || driverEmpDate < driverTermDate.AddDays(-183))
             {
                 driverEmpDate = driverTermDate.AddDays(-183);
             }
@@ -223,7 +222,7 @@ namespace dataRequestModule
                 }
                 else
                 {
-                    if (!Convert.ToBoolean(Vfp.VFPEval("eof('driverLogs')")))
+                    while (!Convert.ToBoolean(Vfp.VFPEval("eof('driverLogs')")) && Utils.getDate(Convert.ToString(Vfp.VFPEval("driverLogs.logdate"))) == expectedDate)
                     {
                         Vfp.doVFPCmd("skip 1 in driverLogs");
                     }

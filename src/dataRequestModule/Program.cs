@@ -124,6 +124,8 @@ namespace dataRequestModule
             Vfp.doVFPCmd("set deleted on");
             // Shared mode lets the table be opened while other programs have it in use.
             Vfp.doVFPCmd("set exclusive off");
+            // SEEK then finds a driver ID only whole, never as the start of a longer one.
+            Vfp.doVFPCmd("set exact on");
             string commands;
             //loop until input ends
             do {

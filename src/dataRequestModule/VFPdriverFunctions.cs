@@ -37,10 +37,10 @@ namespace dataRequestModule
                     Vfp.doVFPCmd("skip 1 in driver");
                 } while (!Convert.ToBoolean(Vfp.VFPEval("eof('driver')")));
                 if (count > 0)
-                    query = query + ",\"Record Count\": \"" + count.ToString() + "\"";
-                if (query.Length > 0)
-                    query = query + "]";
+                    query = query + ",{\"Record Count\": \"" + count.ToString() + "\"}";
             }
+            if (query.Length > 0)
+                query = query + "]";
             return query;
         }
 
@@ -72,10 +72,10 @@ namespace dataRequestModule
         {
             string test = "{" +
                     "\"name\": \"" + Vfp.VFPEval("alltrim(driver.lname)") + ", "+Vfp.VFPEval("alltrim(driver.fname)") +"\"," +
-                    "\"username\":\" \""+Vfp.VFPEval("alltrim(driver.drv_id)") + "\"," +
-                    "\"avatar\": \"," +
+                    "\"username\": \""+Vfp.VFPEval("alltrim(driver.drv_id)") + "\"," +
+                    "\"avatar\":\" \"," +
                     "\"terminal_id\": \""+Vfp.VFPEval("alltrim(driver.terminal)")+"\"," +
-                    "\"group_id\": \"" + Vfp.VFPEval("alltrim(driver.type)")+ "\"," +
+                    "\"group_id\": \"" + Vfp.VFPEval("alltrim(driver.type)")+ "\"" +
                     "}" + Environment.NewLine;
             return test;
         }
@@ -94,6 +94,7 @@ namespace dataRequestModule
             string missingdates = "";
             if (Convert.ToBoolean(Vfp.VFPEval("used('driver')"))) { Vfp.doVFPCmd("select driver"); Vfp.doVFPCmd("use"); }
             if (!Convert.ToBoolean(Vfp.VFPEval("used('driver')"))) Vfp.doVFPCmd("use " + dbfpath +"driver shared again in 0");
+            seekRecord(dbfpath, "driver", "DRV_ID", Utils.vfpQuote(drv_id));
 
             try
             {
@@ -102,7 +103,7 @@ namespace dataRequestModule
             {
                 empDate = driverEmpDate.ToString();
             }
-            dateEmp = Convert.ToDateTime(empDate);
+            dateEmp = Utils.getDate(empDate);
 
             if (dateEmp > driverEmpDate)
                 driverEmpDate = dateEmp;
@@ -128,12 +129,12 @@ namespace dataRequestModule
             Vfp.doVFPCmd("SELECT driver");
             string log = "SELECT drv_id, logdate from " + dbfpath +"explogs" +
                 " WHERE padl(ALLTRIM(drv_id), 10)+DTOS(LOGDATE) " +
-                "BETWEEN padl(ALLTRIM(" + Utils.vfpQuote(drv_id) + "), 10)+dtos({" + driverEmpDate.ToShortDateString() + "}).and. padl(ALLTRIM(" + Utils.vfpQuote(drv_id) + "), 10)" +
+                "BETWEEN padl(ALLTRIM(" + Utils.vfpQuote(drv_id) + "), 10)+dtos({^" + driverEmpDate.ToString("yyyy-MM-dd", System.Globalization.CultureInfo.InvariantCulture) + "}).and. padl(ALLTRIM(" + Utils.vfpQuote(drv_id) + "), 10)" +
                 " + dtos(date()).AND. !DELETED() ORDER BY 1,2 into CURSOR driverLogs";
             Vfp.doVFPCmd(log);
             Vfp.doVFPCmd("SELECT driverLogs");
 
-            for (int index = 0; index < 183; index++)
+            for (int index = 0; index < 183 && driverEmpDate.AddDays(index) <= currentDate; index++)
             {
                 missingDate = driverEmpDate.AddDays(index);
                 string vfpDateString="";
@@ -155,7 +156,7 @@ namespace dataRequestModule
                 }
                 else
                 {
-                    if (!Convert.ToBoolean(Vfp.VFPEval("eof('driverLogs')")))
+                    while (!Convert.ToBoolean(Vfp.VFPEval("eof('driverLogs')")) && Convert.ToDateTime(Vfp.VFPEval("driverLogs.logdate")) == missingDate)
                     {
                         Vfp.doVFPCmd("skip 1 in driverLogs");
                     }

@@ -1,8 +1,9 @@
 // Stand-in for the VFPCMDS COM add-in and Visual FoxPro, which cannot be had here. It runs the
 // FoxPro commands and expressions that dataRequestModule sends, on real .dbf files: USE, SELECT,
-// SET DELETED, SET ORDER TO (a tag is named for the field it indexes), SEEK, GOTO TOP, SKIP,
-// LOCATE FOR, REPLACE and SQL SELECT ... INTO CURSOR. A path with a drive letter opens under the
-// folder that the environment variable VFPCMDS_ROOT names: c:\a\b.dbf is $VFPCMDS_ROOT/c/a/b.dbf.
+// SET DELETED, SET EXACT (for SEEK), SET ORDER TO (a tag is named for the field it indexes), SEEK,
+// GOTO TOP, SKIP, LOCATE FOR, REPLACE and SQL SELECT ... INTO CURSOR. A path with a drive letter
+// opens under the folder that the environment variable VFPCMDS_ROOT names: c:\a\b.dbf is
+// $VFPCMDS_ROOT/c/a/b.dbf.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -33,7 +34,7 @@ namespace vfpcmds
         const RegexOptions Options = RegexOptions.IgnoreCase;
         readonly List<Area> areas = new List<Area>();
         int selected;
-        bool deletedOn;
+        bool deletedOn, exactOn;
 
         public void doVFPCmd(string command)
         {
@@ -41,6 +42,8 @@ namespace vfpcmds
             Match m;
             if ((m = Regex.Match(cmd, @"^SET\s+DELETED\s+(ON|OFF)$", Options)).Success)
                 deletedOn = m.Groups[1].Value.ToUpper() == "ON";
+            else if ((m = Regex.Match(cmd, @"^SET\s+EXACT\s+(ON|OFF)$", Options)).Success)
+                exactOn = m.Groups[1].Value.ToUpper() == "ON";
             else if ((m = Regex.Match(cmd, @"^SET\s+ORDER\s+TO\s+(\w+)$", Options)).Success)
                 Selected.Order = Selected.Table.Find(m.Groups[1].Value);
             else if (Regex.IsMatch(cmd, @"^SET\s", Options)) { }
@@ -146,15 +149,21 @@ namespace vfpcmds
             }
         }
 
-        // Finds the first record, in the order of the tag, whose key begins with the given key.
+        // Finds the first record, in the order of the tag, whose key begins with the given key, or
+        // under SET EXACT ON equals it but for trailing blanks.
         void Seek(Area area, string key)
         {
             DbfTable.Field order = area.Order ?? throw new Exception("Table has no index order set.");
             area.Recno = Enumerable.Range(0, area.Table.Records.Count)
-                .Where(i => Next(area, i) == i && Convert.ToString(area.Table.Get(i, order)).StartsWith(key, StringComparison.Ordinal))
+                .Where(i => Next(area, i) == i && Matches(Convert.ToString(area.Table.Get(i, order)), key))
                 .OrderBy(i => Convert.ToString(area.Table.Get(i, order)), StringComparer.Ordinal)
                 .DefaultIfEmpty(area.Table.Records.Count).First();
             area.Found = !area.Eof;
+        }
+
+        bool Matches(string value, string key)
+        {
+            return exactOn ? value.TrimEnd() == key.TrimEnd() : value.StartsWith(key, StringComparison.Ordinal);
         }
 
         void Sql(string fieldList, string from, string where, string orderBy, string cursor)
