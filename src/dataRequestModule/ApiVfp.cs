@@ -30,7 +30,7 @@ namespace dataRequestModule
                 {
                     if (!string.IsNullOrEmpty(test))
                     {
-                        test = Convert.ToString(encode.b64decode(test));
+                        test = encode.b64decode(test);
                         string[] param, classfname;
                         string[] body = test.Split('~');
                         Vfp.doVFPCmd("use (" + Utils.vfpQuote(body[0]) + ") SHARED AGAIN IN 0");

@@ -135,16 +135,10 @@ namespace dataRequestModule
         {
             Vfp.doVFPCmd("set order to DRV_ID");
 
-            string driverDateStarted = "";
-
             String driverID = param[0];
 
             List<string> dates = new List<string>{ };
-            if (seek(driverID))
-            {
-                 driverDateStarted= Convert.ToString(Vfp.VFPEval("DTOC(driver.date_emp)"));
-                
-            }
+            seek(driverID);
 
 
             // These dates are read from whichever driver record is current, even when seek fails,
@@ -213,8 +207,7 @@ namespace dataRequestModule
               
                 if (dateOfLog != dateInExpLogs)
                 {
-                    string date = dateOfLog.ToShortDateString();
-                    if (date != null) dates.Add(dateOfLog.ToShortDateString());
+                    dates.Add(dateOfLog.ToShortDateString());
                 }
                 else
                 {

@@ -52,7 +52,6 @@ namespace dataRequestModule
 
         public static void getDriver(string[] param)
         {
-            String output = "";
             List<DriverInfo> driverList = new List<DriverInfo>();
             Vfp.doVFPCmd("select driver");
             Vfp.doVFPCmd("set order to DRV_ID");
@@ -91,8 +90,6 @@ namespace dataRequestModule
 
                     if (driverItem.driverId != "")
                         driverList.Add(driverItem);
-
-                    output = Utils.getJSON(driverList);
                 }
 
             }
@@ -174,10 +171,8 @@ namespace dataRequestModule
         public static List<string> getMissingLogs(string drv_id)
         {
             Vfp.doVFPCmd("set order to DRV_ID");
-            String dateEmp = "";
             List<string> missingLogs = new List<string>() { };
-            if (seek(drv_id))
-                dateEmp = Convert.ToString(Vfp.VFPEval("DTOC(driver.date_emp)"));
+            seek(drv_id);
             DateTime driverEmpDate = Utils.getDate(Convert.ToString(Vfp.VFPEval("DTOC(driver.date_emp)")));
             DateTime driverTermDate = Utils.getDate(Convert.ToString(Vfp.VFPEval("DTOC(driver.date_term)")));
             DateTime driverSeasonalDate = Utils.getDate(Convert.ToString(Vfp.VFPEval("DTOC(driver.st_date)")));
@@ -211,14 +206,14 @@ namespace dataRequestModule
                 {
                     vfpDateString = Convert.ToString(Vfp.VFPEval("driverLogs.logdate"));
                 }
-                catch (Exception _ex)
+                catch (Exception)
                 {
                     vfpDateString = driverEmpDate.AddDays(-999).ToString();
                 }
                 DateTime logDate = Utils.getDate(vfpDateString);
                 if (expectedDate != logDate)
                 {
-                    missingLogs.Add(expectedDate.ToShortDateString().ToString());
+                    missingLogs.Add(expectedDate.ToShortDateString());
                 }
                 else
                 {

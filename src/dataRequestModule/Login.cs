@@ -21,7 +21,7 @@ namespace dataRequestModule
                     if (password == Convert.ToString(Vfp.VFPEval("alltrim(Tdpw.Passwrd)")))
                     {
                         Vfp.doVFPCmd("use (" + Utils.vfpQuote(param[2] + "\\CarrierInfo.dbf") + ") SHARED AGAIN IN 0");
-                        if (Convert.ToString(companyid) == Convert.ToString(Vfp.VFPEval("Carrierinfo.Company_id")))
+                        if (companyid == Convert.ToString(Vfp.VFPEval("Carrierinfo.Company_id")))
                         {
                             login = "ACCESS GRANTED";
                             UserType = Convert.ToInt16(Vfp.VFPEval("Tdpw.UseType"));

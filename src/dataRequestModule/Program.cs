@@ -90,8 +90,7 @@ namespace dataRequestModule
         static string getJSON(List<Driver> list)
         {
             JavaScriptSerializer parser = new JavaScriptSerializer();
-            string result = parser.Serialize(list);
-            return result;
+            return parser.Serialize(list);
         }
         public static List<T> parseJSON<T>(string json)
         {

@@ -10,8 +10,7 @@ namespace dataRequestModule
         public static string getJSON<T>(List<T> list)
         {
             JavaScriptSerializer js = new JavaScriptSerializer();
-            var objstring = js.Serialize(list);
-            return objstring;
+            return js.Serialize(list);
         }
         public static List<T> parseJSON<T>(string json)
         {

@@ -99,7 +99,7 @@ namespace dataRequestModule
             try
             {
                 empDate = Convert.ToString(Vfp.VFPEval("DTOC(driver.date_emp)"));
-            }catch(Exception _ex)
+            }catch(Exception)
             {
                 empDate = driverEmpDate.ToString();
             }
@@ -111,7 +111,7 @@ namespace dataRequestModule
             try
             {
                 dateTerm = Convert.ToDateTime(Vfp.VFPEval("driver.date_term"));
-            }catch (Exception _ex)
+            }catch (Exception)
             {
                 dateTerm = DateTime.Today.AddDays(2);
             }
@@ -119,7 +119,7 @@ namespace dataRequestModule
             try
             {
                 LST_DAT = Convert.ToDateTime(Vfp.VFPEval("driver.st_date"));
-            }catch(Exception _ex)
+            }catch(Exception)
             {
                 LST_DAT = DateTime.Today.AddDays(1);
             }
@@ -143,7 +143,7 @@ namespace dataRequestModule
                 {
                     vfpDateString = Convert.ToString(Vfp.VFPEval("driverLogs.logdate"));
                 }
-                catch (Exception _ex)
+                catch (Exception)
                 {
                     vfpDateString = driverEmpDate.AddDays(-999).ToString();
                 }
@@ -152,7 +152,7 @@ namespace dataRequestModule
                 {
                     if (missingdates.Length > 0)
                         missingdates = missingdates + " ,";
-                    missingdates = missingdates + missingDate.ToShortDateString().ToString();
+                    missingdates = missingdates + missingDate.ToShortDateString();
                 }
                 else
                 {
