@@ -14,7 +14,7 @@ namespace dataRequestModule
 
         public static void initApi(string[] args)
         {
-            string test;
+            string line;
             Console.SetIn(new System.IO.StreamReader(Console.OpenStandardInput(8192)));
             Console.OutputEncoding = System.Text.Encoding.UTF8;
             Vfp.doVFPCmd("set deleted on");
@@ -23,31 +23,31 @@ namespace dataRequestModule
             do
             {
                 if (args.Length == 0)
-                    test = Console.ReadLine();
+                    line = Console.ReadLine();
                 else
-                    test = args[0];
+                    line = args[0];
                 try
                 {
-                    if (!string.IsNullOrEmpty(test))
+                    if (!string.IsNullOrEmpty(line))
                     {
-                        test = encode.b64decode(test);
+                        line = encode.b64decode(line);
                         string[] param, classfname;
-                        string[] body = test.Split('~');
+                        string[] body = line.Split('~');
                         Vfp.doVFPCmd("use (" + Utils.vfpQuote(body[0]) + ") SHARED AGAIN IN 0");
                         Utils.Split(body, 3, out classfname, out param);
 
-                        Type thisRef = Type.GetType("dataRequestModule." + classfname[1]);
-                        MethodInfo method = thisRef.GetMethod(body[2], BindingFlags.Static | BindingFlags.Public);
+                        Type classType = Type.GetType("dataRequestModule." + classfname[1]);
+                        MethodInfo method = classType.GetMethod(body[2], BindingFlags.Static | BindingFlags.Public);
                         method.Invoke(null, new object[] { param });
                     }
                 }
                 catch (Exception ex)
                 {
-                    Console.WriteLine("Error Message :" + ex.Message + "in " + test);
+                    Console.WriteLine("Error Message :" + ex.Message + "in " + line);
                 }
                 if (args.Length != 0)
                     break;
-            } while (test != null);
+            } while (line != null);
 
             Console.ReadLine();
         }

@@ -145,7 +145,7 @@ namespace dataRequestModule
             // and for an empty id no seek is made at all.
             DateTime date_emp = Utils.getDate(Convert.ToString(Vfp.VFPEval("DTOC(driver.date_emp)")));
             DateTime date_term = Utils.getDate(Convert.ToString(Vfp.VFPEval("DTOC(driver.date_term)")));
-            DateTime st_dte = Utils.getDate(Convert.ToString(Vfp.VFPEval("DTOC(driver.st_date)")));
+            DateTime st_date = Utils.getDate(Convert.ToString(Vfp.VFPEval("DTOC(driver.st_date)")));
 
           
 
@@ -157,9 +157,9 @@ namespace dataRequestModule
             }
 
 
-            if (!Utils.isDateTimeNull(st_dte)) {
+            if (!Utils.isDateTimeNull(st_date)) {
                 // An earlier st_date ends the period sooner.
-                if (st_dte < date_term) date_term = st_dte;
+                if (st_date < date_term) date_term = st_date;
                 }
 
             if (Utils.isDateTimeNull(date_emp)||date_emp > DateTime.Today || date_emp < date_term.AddDays(-183))

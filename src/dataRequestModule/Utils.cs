@@ -14,9 +14,9 @@ namespace dataRequestModule
         }
         public static List<T> parseJSON<T>(string json)
         {
-            JavaScriptSerializer _ser = new JavaScriptSerializer();
+            JavaScriptSerializer js = new JavaScriptSerializer();
 
-            return _ser.Deserialize<List<T>>(json);
+            return js.Deserialize<List<T>>(json);
         }
 
         public static void Split<T>(T[] array, int index, out T[] first, out T[] second)

@@ -47,7 +47,7 @@ namespace dataRequestModule
         //this method is for test data only
         private static string loadDriverTestData()
         {
-            string test = "{" +
+            string json = "{" +
                     "\"name\": \"" + Vfp.VFPEval("alltrim(driver.lname)") + ", "+Vfp.VFPEval("alltrim(driver.fname)") +"\"," +
                     "\"username\": \"" + Vfp.VFPEval("alltrim(driver.drv_id)") + "\"," +
                     "\"avatar\":\" \"," +
@@ -65,19 +65,19 @@ namespace dataRequestModule
                     "        }" +
                     " }," +
                     "    \"Group\": \"2\"}" + Environment.NewLine;
-            return test;
+            return json;
         }
 
         private static string loadDriverViewList()
         {
-            string test = "{" +
+            string json = "{" +
                     "\"name\": \"" + Vfp.VFPEval("alltrim(driver.lname)") + ", "+Vfp.VFPEval("alltrim(driver.fname)") +"\"," +
                     "\"username\": \""+Vfp.VFPEval("alltrim(driver.drv_id)") + "\"," +
                     "\"avatar\":\" \"," +
                     "\"terminal_id\": \""+Vfp.VFPEval("alltrim(driver.terminal)")+"\"," +
                     "\"group_id\": \"" + Vfp.VFPEval("alltrim(driver.type)")+ "\"" +
                     "}" + Environment.NewLine;
-            return test;
+            return json;
         }
 
         public static string vfpMissingLogs(string dbfpath, string drv_id)
@@ -89,7 +89,7 @@ namespace dataRequestModule
             DateTime currentDate = DateTime.Today;
 
             //other dates
-            DateTime dateEmp, dateTerm, LST_DAT;
+            DateTime dateEmp, dateTerm, stDate;
             string empDate="";
             string missingdates = "";
             if (Convert.ToBoolean(Vfp.VFPEval("used('driver')"))) { Vfp.doVFPCmd("select driver"); Vfp.doVFPCmd("use"); }
@@ -118,13 +118,13 @@ namespace dataRequestModule
 
             try
             {
-                LST_DAT = Convert.ToDateTime(Vfp.VFPEval("driver.st_date"));
+                stDate = Convert.ToDateTime(Vfp.VFPEval("driver.st_date"));
             }catch(Exception)
             {
-                LST_DAT = DateTime.Today.AddDays(1);
+                stDate = DateTime.Today.AddDays(1);
             }
 
-            currentDate = new DateTime(Math.Min(LST_DAT.Ticks, Math.Min(dateTerm.Ticks, currentDate.Ticks)));
+            currentDate = new DateTime(Math.Min(stDate.Ticks, Math.Min(dateTerm.Ticks, currentDate.Ticks)));
 
             Vfp.doVFPCmd("SELECT driver");
             string log = "SELECT drv_id, logdate from " + dbfpath +"explogs" +
