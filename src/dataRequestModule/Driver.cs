@@ -28,7 +28,7 @@ namespace dataRequestModule
         
 
         /// <summary>
-        /// Initalize the driver class, and get ready for any command that follows.
+        /// Initialize the driver class, and get ready for any command that follows.
         /// </summary>
         public static void initDriver()
         {
@@ -128,7 +128,7 @@ namespace dataRequestModule
             Vfp.doVFPCmd("REPLACE Language WITH " + vfpLiteral(data.language));
         }
         /// <summary>
-        /// Get all the possible missing logs for a given driver id in a date period of one employemnt.Only selects dates where logs are missing, not dates where they do not need to be filled
+        /// Get all the possible missing logs for a given driver id in a date period of one employment. Only selects dates where logs are missing, not dates where they do not need to be filled
         /// </summary>
         /// <param name="param"></param>
         public static void getMissingLogs(string[] param)
@@ -190,7 +190,7 @@ namespace dataRequestModule
 
                 DateTime dateInExpLogs;
 
-                //catch wether this is the last record, the eof() fails
+                //catch whether this is the last record, the eof() fails
                 try
                 {
                   // Once driverLogs is past its last record, reading logdate throws, which is
