@@ -5,7 +5,7 @@ using Xunit;
 
 namespace Tests
 {
-    public class Mends : RunsTheProgram
+    public class Rules : RunsTheProgram
     {
         [Fact]
         public void EditDriverWritesTheContactAndTheFieldsAfterIt()
